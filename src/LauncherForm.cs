@@ -926,17 +926,20 @@ namespace NhlPort
             };
             displayModeBox.SelectedIndexChanged += (s, e) =>
             {
-                fullscreenBox.Checked = displayModeBox.SelectedIndex != 0;
+                // The index is read once: the mirror handlers may change it in between.
+                int mode = displayModeBox.SelectedIndex;
+                fullscreenBox.Checked = mode != 0;
                 // Exclusive (index 2) maps to the second fullscreen mode entry. Both other modes
                 // map to the first.
-                fullscreenModeBox.SelectedIndex = displayModeBox.SelectedIndex == 2 ? 1 : 0;
+                fullscreenModeBox.SelectedIndex = mode == 2 ? 1 : 0;
                 RefreshSummary();
             };
             upscalerBox.SelectedIndexChanged += (s, e) =>
             {
-                fsrBox.Checked = upscalerBox.SelectedIndex != 0;
-                rcasBox.Checked = upscalerBox.SelectedIndex == 2;
-                sharpBar.Enabled = upscalerBox.SelectedIndex == 2;
+                int mode = upscalerBox.SelectedIndex;
+                fsrBox.Checked = mode != 0;
+                rcasBox.Checked = mode == 2;
+                sharpBar.Enabled = mode == 2;
                 RefreshSummary();
             };
             sharpBar.ValueChanged += (s, e) => sharpnessBar.Value = sharpBar.Value;
@@ -1361,6 +1364,11 @@ namespace NhlPort
             pkgTarget = target;
             pkgKind = kind;
             progressTitle.Text = kindLabel + ": " + title + " v" + appVer;
+            ExtractPkg(pkgFile, folderArg);
+        }
+
+        void ExtractPkg(string pkgFile, string folderArg)
+        {
             progressFile.Text = Path.GetFileName(pkgFile);
             progressNumbers.Text = "";
             progressBar.Value = 0;
