@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -57,6 +58,12 @@ namespace NhlPort.Tests {
       f.Show();
       Application.DoEvents();
       return f;
+    }
+
+    // the GPU section of the user/config.json that the launcher saved.
+    public static Dictionary<string, object> SavedGpu() {
+      string json = File.ReadAllText(Path.Combine(BaseDir, "user", "config.json"));
+      return (Dictionary<string, object>)new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json)["GPU"];
     }
 
     public static void WaitFor(Func<bool> done) {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -192,7 +191,7 @@ namespace NhlPort.Tests {
       }
       string json = File.ReadAllText(ConfigPath);
       Assert.Contains("\n  \"GPU\": {", json);
-      var gpu = (Dictionary<string, object>)new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json)["GPU"];
+      Dictionary<string, object> gpu = Kit.SavedGpu();
       Assert.Equal(640, gpu["window_width"]);
       Assert.Equal(4320, gpu["window_height"]);
       Assert.Equal(true, gpu["full_screen"]);

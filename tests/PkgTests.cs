@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -101,9 +99,7 @@ namespace NhlPort.Tests {
       Kit.Get<ComboBox>(f, "outputBox").Text = "1600 x 900";
       Kit.Click(Kit.Get<ImageButton>(f, "playButton"));
       Assert.True(f.IsDisposed);
-      var gpu = (Dictionary<string, object>)new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(
-        File.ReadAllText(Path.Combine(Kit.BaseDir, "user", "config.json")))["GPU"];
-      Assert.Equal(1600, gpu["window_width"]);
+      Assert.Equal(1600, Kit.SavedGpu()["window_width"]);
     }
   }
 }

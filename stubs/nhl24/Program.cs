@@ -72,10 +72,12 @@ namespace NhlPort.Stub {
         Directory.CreateDirectory(sys);
         int files = 0, folders = 1;
         long total = sfo.Length + bodySize, written = 0;
+        Action<string> progress = path => Console.WriteLine("progress " + files + " " + folders + " " + written + " " + total + " " + path);
         string sfoPath = Path.Combine(sys, "param.sfo");
         File.WriteAllBytes(sfoPath, sfo);
         written += sfo.Length;
-        Console.WriteLine("progress " + ++files + " " + folders + " " + written + " " + total + " " + sfoPath);
+        files++;
+        progress(sfoPath);
         string eboot = Path.Combine(target, "eboot.bin");
         using (FileStream o = File.Create(eboot)) {
           f.Position = bodyOffset;
@@ -86,10 +88,11 @@ namespace NhlPort.Stub {
             o.Write(buf, 0, n);
             left -= n;
             written += n;
-            if (left > 0) Console.WriteLine("progress " + files + " " + folders + " " + written + " " + total + " " + eboot);
+            if (left > 0) progress(eboot);
           }
         }
-        Console.WriteLine("progress " + ++files + " " + folders + " " + written + " " + total + " " + eboot);
+        files++;
+        progress(eboot);
         Console.WriteLine("done");
       }
     }
