@@ -1220,15 +1220,30 @@ namespace NhlPort
         void Relayout()
         {
             // The rebuilt controls read their values from the config dictionary, which SaveConfig
-            // updates. If SaveBindings throws, SaveConfig is skipped and older values come back.
-            SaveAllSilently();
+            // updates. A failed save is shown and the window is not rebuilt, so no value is lost.
+            if (!SaveAll()) return;
+            // The old controls are released, with the fonts made for them. The Theme fonts and the
+            // form's own font are shared and stay.
+            List<Font> fonts = new List<Font>();
+            foreach (Control c in Controls) CollectFonts(c, fonts);
+            Control[] old = new Control[Controls.Count];
+            Controls.CopyTo(old, 0);
             Controls.Clear();
+            foreach (Control c in old) c.Dispose();
+            foreach (Font f in fonts) f.Dispose();
             BuildUi();
             // The simple view is always shown after a rebuild, since the language selector lives
             // there.
             ShowSimple();
             RefreshReadyCheck();
             RefreshBindList();
+        }
+
+        void CollectFonts(Control c, List<Font> fonts)
+        {
+            if (c.Font != Font && c.Font != Theme.Body && c.Font != Theme.Small && c.Font != Theme.Label)
+                fonts.Add(c.Font);
+            foreach (Control child in c.Controls) CollectFonts(child, fonts);
         }
 
         /// ----- prepínanie pohľadov
@@ -1532,6 +1547,7 @@ namespace NhlPort
             if (pkgProcess == null) return;
             int code = -1;
             try { code = pkgProcess.ExitCode; } catch (Exception) { }
+            pkgProcess.Dispose();
             pkgProcess = null;
             // The "close" caption doubles as a marker that an error, done or cancel message is
             // already on screen. Only a non-zero exit without such a message gets replaced with
