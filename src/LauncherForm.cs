@@ -1752,12 +1752,6 @@ namespace NhlPort
             }
         }
 
-        void SaveAllSilently()
-        {
-            try { SaveBindings(); SaveConfig(); }
-            catch (Exception) { }
-        }
-
         void RunGame()
         {
             if (!File.Exists(gameExe))
