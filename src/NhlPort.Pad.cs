@@ -1,7 +1,3 @@
-using System.Drawing.Drawing2D;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
-
 namespace NhlPort {
   // one pad action: its label, default key and position.
   public class PadAction {
