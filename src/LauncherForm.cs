@@ -146,9 +146,9 @@ namespace NhlPort
             KeyDown += OnKeyDown;
             // User painting with double buffering keeps the scaled background from flickering on
             // redraw.
-            SetStyle(System.Windows.Forms.ControlStyles.UserPaint
-                | System.Windows.Forms.ControlStyles.AllPaintingInWmPaint
-                | System.Windows.Forms.ControlStyles.OptimizedDoubleBuffer, true);
+            SetStyle(ControlStyles.UserPaint
+                | ControlStyles.AllPaintingInWmPaint
+                | ControlStyles.OptimizedDoubleBuffer, true);
             DoubleBuffered = true;
 
             try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch (Exception) { }
@@ -260,14 +260,14 @@ namespace NhlPort
                     uint off = BitConverter.ToUInt32(d, e + 12);
                     int ks = (int)keyTable + keyOff, ke = ks;
                     while (ke < d.Length && d[ke] != 0) ke++;
-                    string key = System.Text.Encoding.ASCII.GetString(d, ks, ke - ks);
+                    string key = Encoding.ASCII.GetString(d, ks, ke - ks);
                     if (key != wantedKey) continue;
                     // Entries of format 0x0404 are read as a 32-bit integer and returned as
                     // decimal text.
                     if (fmt == 0x0404) return BitConverter.ToUInt32(d, (int)dataTable + (int)off).ToString();
                     int vs = (int)dataTable + (int)off, ve = vs;
                     while (ve < vs + len && ve < d.Length && d[ve] != 0) ve++;
-                    return System.Text.Encoding.UTF8.GetString(d, vs, ve - vs);
+                    return Encoding.UTF8.GetString(d, vs, ve - vs);
                 }
             }
             catch (Exception) { }
